@@ -15,7 +15,8 @@ namespace SERP.ArticlesService.Tests
     {
         private readonly string _db = Path.Combine(Path.GetTempPath(), $"{Guid.NewGuid()}.db");
         private readonly WebApplicationFactory<Program> _factory;
-        private readonly Guid _app = Guid.NewGuid(), _category = Guid.NewGuid(), _first = Guid.NewGuid(), _second = Guid.NewGuid();
+        private readonly Guid _app = Guid.NewGuid(), _category = Guid.NewGuid();
+        private readonly Guid _first = Guid.Parse("00000000-0000-0000-0000-000000000001"), _second = Guid.Parse("00000000-0000-0000-0000-000000000002");
 
         public ApiTests()
         {
@@ -87,8 +88,8 @@ namespace SERP.ArticlesService.Tests
         [Fact]
         public async Task ListsTheArticlesOfACategoryInOrder()
         {
-            Link(_app, _second, 1);
             Link(_app, _first, 2);
+            Link(_app, _second, 1);
             Assert.Equal(new[] { "B", "A" }, Titles(await Get($"/v1/categories/{_category}/articles")));
         }
 
