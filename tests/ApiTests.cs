@@ -3,6 +3,7 @@ using System.Net.Http.Json;
 using System.Text;
 using System.Text.Json;
 using Microsoft.AspNetCore.Mvc.Testing;
+using Microsoft.AspNetCore.WebUtilities;
 using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using SERP.ContentService.Business;
@@ -50,7 +51,7 @@ namespace SERP.ArticlesService.Tests
         private HttpClient Client(Guid app)
         {
             var client = _factory.CreateClient();
-            var payload = Convert.ToBase64String(Encoding.UTF8.GetBytes($"{{\"applicationId\":\"{app}\"}}")).TrimEnd('=').Replace('+', '-').Replace('/', '_');
+            var payload = Base64UrlTextEncoder.Encode(Encoding.UTF8.GetBytes($"{{\"applicationId\":\"{app}\"}}"));
             client.DefaultRequestHeaders.Add("Authorization", $"Bearer e30.{payload}.signature");
             return client;
         }

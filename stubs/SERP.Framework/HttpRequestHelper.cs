@@ -4,6 +4,7 @@
 using System;
 using System.Text;
 using Microsoft.AspNetCore.Http;
+using Microsoft.AspNetCore.WebUtilities;
 using Newtonsoft.Json.Linq;
 using SERP.Framework.Common;
 
@@ -24,9 +25,7 @@ namespace SERP.Framework.ApiUtils.Utils
             if (parts.Length != 3) return null;
             try
             {
-                var payload = parts[1].Replace('-', '+').Replace('_', '/');
-                payload = payload.PadRight(payload.Length + (4 - payload.Length % 4) % 4, '=');
-                var claims = JObject.Parse(Encoding.UTF8.GetString(Convert.FromBase64String(payload)));
+                var claims = JObject.Parse(Encoding.UTF8.GetString(Base64UrlTextEncoder.Decode(parts[1])));
                 return new RequestUser { ApplicationId = Guid.Parse((string)claims["applicationId"]) };
             }
             catch (Exception)
