@@ -64,8 +64,8 @@ namespace SERP.ArticlesService.Apis
 
                 // Articles of a category come from the category service, while the article's
                 // categories endpoint reads the relation repository directly.
-                var categories = await _categoryService.GetArticlesByCategoryAsync(appId, id, queryModel);
-                return categories;
+                var articles = await _categoryService.GetArticlesByCategoryAsync(appId, id, queryModel);
+                return articles;
             });
 
             return result;
@@ -94,8 +94,8 @@ namespace SERP.ArticlesService.Apis
 
                 // The same service method is used with a string overload, so the category is
                 // looked up by code instead of by Guid.
-                var categories = await _categoryService.GetArticlesByCategoryAsync(appId, code, queryModel);
-                return categories;
+                var articles = await _categoryService.GetArticlesByCategoryAsync(appId, code, queryModel);
+                return articles;
             });
 
             return result;
